@@ -73,5 +73,11 @@ namespace RentaTia
 
     }
 
+    //The COM source (events) interface of VIMmain. VIMmain raises no events.
+    [System.Runtime.InteropServices.GuidAttribute("9EC511EE-EF29-46A4-9FB5-D95BDBF35A4B")]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IClassPPTerminalEvents
+    {
+    }
 
 }
