@@ -122,6 +122,20 @@ namespace OBRANIA.Tests
         }
 
         [Fact]
+        public void StopAtTimeOutWhileTheTerminalAsksDeclinesThePayment()
+        {
+            using (var caller = new Caller("VISA 4761739001010010 1000.00 signature"))
+            {
+                caller.Open();
+
+                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.Dialog();
+                Assert.Equal(1, caller.Terminal.TryStopOngoingProcessAtTimeOut());
+                Assert.Equal(0, caller.Response().ResponseStatus);
+            }
+        }
+
+        [Fact]
         public void PaymentCallsNeedAnOpenTerminalAndARunningPayment()
         {
             using (var caller = new Caller())
