@@ -73,7 +73,7 @@ namespace Verifone.Vim.Api
 
         public IVimApi GetVimApi(IVimApiListener listener)
         {
-            return new VimApi(terminal, new DeviceRequestSender(listener, SimulatedTerminal.TerminalId, log), log);
+            return new VimApi(terminal, new DeviceRequestSender(listener, log), log);
         }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for Verifone's VIM SDK (Verifone.Vim.*), written from OBRANIA's calls; not Verifone's code.
 // The VIM's configuration.
 using System;
-using Verifone.Vim.Api.Builders;
 using Verifone.Vim.Api.Common;
 
 namespace Verifone.Vim.Api.Configuration
@@ -29,13 +28,9 @@ namespace Verifone.Vim.Api.Configuration
 
             public VimConfig Build()
             {
-                try
+                if (string.IsNullOrEmpty(config.LogLocation))
                 {
-                    Required.Value(config.LogLocation, "LogLocation");
-                }
-                catch (ArgumentException e)
-                {
-                    throw new VimConfigException(e.Message);
+                    throw new VimConfigException("LogLocation is required");
                 }
                 return config;
             }

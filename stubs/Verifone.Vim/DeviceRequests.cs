@@ -94,13 +94,11 @@ namespace Verifone.Vim.Api.DeviceRequests
     internal class DeviceRequestSender
     {
         private readonly IVimApiListener apiListener;
-        private readonly string terminalId;
         private readonly VimLog log;
 
-        internal DeviceRequestSender(IVimApiListener apiListener, string terminalId, VimLog log)
+        internal DeviceRequestSender(IVimApiListener apiListener, VimLog log)
         {
             this.apiListener = apiListener;
-            this.terminalId = terminalId;
             this.log = log;
         }
 
@@ -126,7 +124,7 @@ namespace Verifone.Vim.Api.DeviceRequests
             log.Write("input " + type + " " + prompt);
             var data = new InputRequestData
             {
-                InputType = type, TerminalId = terminalId, DeviceType = DeviceType.CASHIER_KEYBOARD, DefaultInputString = "",
+                InputType = type, TerminalId = SimulatedTerminal.TerminalId, DeviceType = DeviceType.CASHIER_KEYBOARD, DefaultInputString = "",
                 TimeoutInSeconds = timeoutInSeconds, MinLength = length, MaxLength = length, DisplayOutput = Output(prompt)
             };
             var listener = requestListener as IInputRequestListener ?? apiListener;
@@ -135,7 +133,7 @@ namespace Verifone.Vim.Api.DeviceRequests
             if (!receiver.Answered.Wait(timeoutInSeconds * 1000))
             {
                 receiver.InputCancel();
-                listener.OnInputRequestAborted(new InputRequestAbortedData { TerminalId = terminalId });
+                listener.OnInputRequestAborted(new InputRequestAbortedData { TerminalId = SimulatedTerminal.TerminalId });
             }
             log.Write("input answer " + (receiver.Confirmation?.ToString() ?? receiver.Text ?? "cancel"));
             return receiver;

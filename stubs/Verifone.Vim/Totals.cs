@@ -30,12 +30,12 @@ namespace Verifone.Vim.Api.Repository.Objects
             public decimal Purchased, Refunded;
         }
 
-        private readonly CurrencyType defaultCurrency;
         private readonly Dictionary<CurrencyType, Sums> totals = new Dictionary<CurrencyType, Sums>();
 
+        /// <summary>The default currency stands in the report even with nothing in it.</summary>
         internal BatchTotals(CurrencyType defaultCurrency)
         {
-            this.defaultCurrency = defaultCurrency;
+            totals[defaultCurrency] = new Sums();
         }
 
         internal void Add(TransactionType type, CurrencyType currency, decimal amount)
@@ -56,14 +56,12 @@ namespace Verifone.Vim.Api.Repository.Objects
             }
         }
 
-        /// <summary>The report lines; the default currency stands there even with nothing in it.</summary>
         internal string Report()
         {
             var text = new StringBuilder();
-            foreach (CurrencyType currency in totals.Keys.Union(new[] { defaultCurrency }).OrderBy(c => c))
+            foreach (CurrencyType currency in totals.Keys.OrderBy(c => c))
             {
-                totals.TryGetValue(currency, out Sums sums);
-                sums = sums ?? new Sums();
+                Sums sums = totals[currency];
                 text.AppendFormat("PURCHASES {0} {1}\n", sums.Purchases, Money.Format(currency, sums.Purchased));
                 text.AppendFormat("REFUNDS {0} {1}\n", sums.Refunds, Money.Format(currency, sums.Refunded));
                 text.AppendFormat("NET {0}\n", Money.Format(currency, sums.Purchased - sums.Refunded));

@@ -99,9 +99,15 @@ namespace OBRANIA.Tests
             return Response();
         }
 
-        public PP_MessageStruct Pay(double amount, string reference = "R1")
+        /// <summary>Starts a payment (a balance inquiry for 0) without waiting for its response.</summary>
+        public void StartPayment(double amount, string reference = "R1")
         {
             Assert.Equal(1, Terminal.StartMakePayment(amount, 0, 0, "SEK", 752, reference, "Cashier", 0, ""));
+        }
+
+        public PP_MessageStruct Pay(double amount, string reference = "R1")
+        {
+            StartPayment(amount, reference);
             return Response();
         }
 

@@ -51,7 +51,7 @@ namespace OBRANIA.Tests
                 caller.Open();
                 caller.Pay(125.50);
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(0, 0, 0, "SEK", 752, "R2", "Cashier", 0, ""));
+                caller.StartPayment(0, "R2");
 
                 caller.WaitFor(m => m.Type == CBKMessageType.LogToDisplay && m.Text.Contains("BALANCE\nVISA 476173******0010\nSEK 874.50"));
                 PP_MessageStruct balance = caller.Response();
@@ -67,14 +67,14 @@ namespace OBRANIA.Tests
             {
                 caller.Open();
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.StartPayment(10);
                 Message question = caller.Dialog();
                 Assert.Equal(DialogOptionsType.ResponseConfirmation, question.DialogOptions);
                 Assert.Equal("SIGNATURE OK?", question.Text);
                 Assert.Equal(1, caller.Terminal.SendResponseOnDialogCommand("1"));
                 Assert.Equal(1, caller.Response().ResponseStatus);
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R2", "Cashier", 0, ""));
+                caller.StartPayment(10, "R2");
                 caller.Dialog();
                 Assert.Equal(1, caller.Terminal.SendResponseOnDialogCommand("0"));
                 PP_MessageStruct declined = caller.Response();
@@ -90,12 +90,12 @@ namespace OBRANIA.Tests
             {
                 caller.Open();
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.StartPayment(10);
                 Assert.Equal(DialogOptionsType.ResponseTextEntry, caller.Dialog().DialogOptions);
                 caller.Terminal.SendResponseOnDialogCommand("0010");
                 Assert.Equal(1, caller.Response().ResponseStatus);
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R2", "Cashier", 0, ""));
+                caller.StartPayment(10, "R2");
                 caller.Dialog();
                 caller.Terminal.SendResponseOnDialogCommand("1234");
                 PP_MessageStruct declined = caller.Response();
@@ -111,7 +111,7 @@ namespace OBRANIA.Tests
             {
                 caller.Open();
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.StartPayment(10);
                 caller.WaitFor(m => m.Type == CBKMessageType.LogToDisplay && m.Text.Contains("PRESENT CARD"));
 
                 Assert.Equal(1, caller.Terminal.TryCancelMakePayment());
@@ -128,7 +128,7 @@ namespace OBRANIA.Tests
             {
                 caller.Open();
 
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.StartPayment(10);
                 caller.Dialog();
                 Assert.Equal(1, caller.Terminal.TryStopOngoingProcessAtTimeOut());
                 Assert.Equal(0, caller.Response().ResponseStatus);

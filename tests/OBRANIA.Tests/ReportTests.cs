@@ -53,7 +53,7 @@ namespace OBRANIA.Tests
 
                 Assert.Equal(-3, caller.Terminal.ExecuteCommand(123));
                 Assert.Equal("COMMAND NOT 123 SUPPORTED", caller.Terminal.GetLastMessage(CBKMessageType.LogAsError));
-                Assert.Equal(1, caller.Terminal.StartMakePayment(10, 0, 0, "SEK", 752, "R1", "Cashier", 0, ""));
+                caller.StartPayment(10);
                 Assert.Equal(-2, caller.Terminal.MakeSettle(""));
                 caller.WaitFor(m => m.Type == CBKMessageType.LogToDisplay && m.Text.Contains("PRESENT CARD"));
                 caller.Terminal.TryCancelMakePayment();
