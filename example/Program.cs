@@ -37,7 +37,6 @@ namespace OBRANIA.Example
             this.output = TextWriter.Synchronized(output);
             // A pointer in an int would not hold in a 64-bit process: the delegate is registered instead.
             callback = Print;
-            terminal.RegisterCommandCallBack(callback);
         }
 
         public static void Main()
@@ -69,7 +68,10 @@ namespace OBRANIA.Example
         {
             switch (command)
             {
-                case "open": return terminal.RegisterTerminal("", 0, 0, rest);
+                case "open":
+                    // CloseTerminal lets go of the callback: it is registered again before each open.
+                    terminal.RegisterCommandCallBack(callback);
+                    return terminal.RegisterTerminal("", 0, 0, rest);
                 case "pay":
                     return terminal.StartMakePayment(Number(args[0]), 0, 0, "", int.Parse(args[1]), args[2], "Cashier", 0, "");
                 case "balance": return terminal.StartMakePayment(0, 0, 0, "", 752, "", "Cashier", 2, "");

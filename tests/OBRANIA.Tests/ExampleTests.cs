@@ -63,12 +63,16 @@ namespace OBRANIA.Tests
                 "ResponseAmount: 100", "command 995",
                 "PURCHASES 1 SEK 100.00", "settle",
                 "Y RAPPORT", "pay 100",
-                "Commands:", "close"));
+                "Commands:", "close",
+                "close returned 1", "open LogPath=" + logPath + ";TerminalId=Pos 1;TerminalName=Till 1",
+                "401-201-337 TerminalOpen", "close"));
 
             string shown = screen.ToString();
             Assert.Contains("ResponseAID: A0000000031010", shown);
             Assert.Contains("ResponseCustReceiptTxt: SETTLE", shown);
             Assert.Contains("close returned 1", shown);
+            Assert.Equal(2, shown.Split(new[] { "open returned 1" }, StringSplitOptions.None).Length - 1);
+            Assert.DoesNotContain("returned -3", shown);
         }
     }
 }
