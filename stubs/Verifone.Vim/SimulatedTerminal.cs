@@ -200,7 +200,7 @@ namespace Verifone.Vim
         /// <summary>Prints the X, Y or Z report of the batch's totals.</summary>
         internal void Admin(AdminParameters parameters, IAdminResultListener listener, DeviceRequestSender device)
         {
-            device.Print(listener, DocumentType.REPORT, parameters.ServiceIdentification.ToString().Replace('_', ' ') + "\n" + BatchHeader() + totals.Report());
+            device.Print(listener, DocumentType.REPORT, TotalsReport(parameters.ServiceIdentification.ToString().Replace('_', ' ')));
             log.Write("result AdminResult " + parameters.ServiceIdentification);
             listener.OnSuccess(new AdminResult { ServiceIdentification = parameters.ServiceIdentification, TerminalId = TerminalId, EcrId = parameters.EcrId });
         }
@@ -208,7 +208,7 @@ namespace Verifone.Vim
         /// <summary>Prints the batch's totals and closes it: the next batch starts from zero.</summary>
         internal void Reconciliation(ReconciliationParameters parameters, IReconciliationResultListener listener, DeviceRequestSender device)
         {
-            device.Print(listener, DocumentType.REPORT, "RECONCILIATION " + parameters.ReconciliationType + "\n" + BatchHeader() + totals.Report());
+            device.Print(listener, DocumentType.REPORT, TotalsReport("RECONCILIATION " + parameters.ReconciliationType));
             string batch = batchNumber.ToString();
             batchNumber++;
             totals = new BatchTotals(defaultCurrency);
@@ -216,9 +216,10 @@ namespace Verifone.Vim
             listener.OnSuccess(new ReconciliationResult { ReconciliationType = parameters.ReconciliationType, ServiceId = batch, TerminalId = TerminalId });
         }
 
-        private string BatchHeader()
+        /// <summary>The report of the open batch's totals under its title.</summary>
+        private string TotalsReport(string title)
         {
-            return "TERMINAL " + TerminalId + " BATCH " + batchNumber + "\n";
+            return title + "\nTERMINAL " + TerminalId + " BATCH " + batchNumber + "\n" + totals.Report();
         }
 
         /// <summary>Asks for the card and waits until it is presented; false where the request was aborted first.</summary>
