@@ -191,7 +191,7 @@ namespace RentaTia
             {
                 if (IsTerminalOpen == false) return -1;        // terminal open? return none.
 
-                VIM.ExecuteAdminCommand(iCommand);
+                if (VIM.ExecuteAdminCommand(iCommand) != 1) return 0;
                 return 1;
             }
             ErrorMessage = "COMMAND NOT " + iCommand.ToString() + " SUPPORTED";

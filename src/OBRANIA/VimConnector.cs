@@ -173,6 +173,7 @@ namespace OBRANIA
 			}
 			catch (VimConfigException e) {
 				cbk.LogAsError("Unable to configure VIM " + e.Message);
+				return 0;
 			}
 			
 			// Register Vim listener   
@@ -331,8 +332,8 @@ namespace OBRANIA
 		public int Settle(string Account){
 			cbk.LogAsDisplayInfo("Start Settle on cardterminal");
 			PrintResultRequest = "";
-			CheckNeedLogin();
 			try {
+				CheckNeedLogin();
 				RunStatus = RunStatusType.RequestSettle;
 				SendExecuteAdmin(ServiceIdentificationType.Y_RAPPORT);
 			} catch (Exception e) {
@@ -398,9 +399,9 @@ namespace OBRANIA
 		public int StartPayment(double Amount, double Vat, double Cashback, string notUsedCurrency, int CurrencyCode, string ReceiptReference, string Cashier, int IsReversal, string Account)
 		{
 			PrintResultRequest = "";
-			//Check login
-			CheckNeedLogin();
 			try {
+				//Check login
+				CheckNeedLogin();
 				//Call StartPayment
 				decimal amount = (decimal)Amount;
 				
@@ -447,9 +448,9 @@ namespace OBRANIA
 		public int SaldoRequest(double Amount, string Cashier, string Account)
 		{
 			PrintResultRequest = "";
-			//Check login
-			CheckNeedLogin();
 			try {
+				//Check login
+				CheckNeedLogin();
 				decimal amount = (decimal)Amount;
 				
 				try {
@@ -509,7 +510,6 @@ namespace OBRANIA
 		
 				MsgData.ResponseCustReceiptTxt = "SALDO\n";
 				MsgData.ResponseCustReceiptTxt += string.Format("REF-NR. \t {0} \n", MsgData.ResponseReference);
-				MsgData.ResponseAmount = 0;
 				if (PrintResultRequest.Length>0){
 					PrintResultRequest = String.Format("{0}\n{1}",MsgData.ResponseCustReceiptTxt,PrintResultRequest);
 					if (PrintResultRequest.Length>1000){
@@ -579,10 +579,10 @@ namespace OBRANIA
 			PrintResultRequest = "";
 			
 			cbk.LogAsDisplayInfo(String.Format("Start Admin command {0} ", command));
-			//Check login
-			CheckNeedLogin();
 			try 
 			{
+				//Check login
+				CheckNeedLogin();
 				ServiceIdentificationType adminCommand = ServiceIdentificationType.Z_RAPPORT;
 				RunStatus = RunStatusType.PrintRequest;
 				switch (command)
@@ -595,9 +595,10 @@ namespace OBRANIA
 				}
 				SendExecuteAdmin(adminCommand);
 			}
-			catch (ArgumentException e) 
+			catch (Exception e) 
 			{
 				cbk.LogAsWarning("Admin command failed " + e.Message);
+				RunStatus = RunStatusType.TerminalOpen;
 				return 0;
 			}
 			return 1;
@@ -628,6 +629,7 @@ namespace OBRANIA
 			catch (Exception e) 
 			{
 				cbk.LogAsWarning("Admin command failed " + e.Message);
+				throw;
 			}
 			
 		}
@@ -752,7 +754,10 @@ namespace OBRANIA
 				if (receiptFormatType == ReceiptFormatType.PLAIN_TEXT)
 				{
 					ContentText text = rc.Text;
-					msgData.ResponseCustReceiptTxt = text.PlainText.Replace("\r\n", "\n");
+					if (dt == DocumentType.MERCHANT_RECEIPT)
+						msgData.ResponseStoreReceiptTxt = text.PlainText.Replace("\r\n", "\n");
+					else
+						msgData.ResponseCustReceiptTxt = text.PlainText.Replace("\r\n", "\n");
 					status += String.Format("{0}" , text.PlainText.Replace("\r\n", "\n"));
 				}
 			}

@@ -2,6 +2,7 @@
 // The VIM itself: it connects the simulated terminal and hands the ECR the terminal's API.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Verifone.Vim.Api.Configuration;
 using Verifone.Vim.Api.DeviceRequests;
@@ -35,9 +36,17 @@ namespace Verifone.Vim.Api
 
     public static class VimFactory
     {
+        /// <summary>A log location that can't be made is a configuration error.</summary>
         public static IVim CreateVim(VimConfig config)
         {
-            return new Vim(config);
+            try
+            {
+                return new Vim(config);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                throw new VimConfigException("Invalid log location " + config.LogLocation + ": " + e.Message);
+            }
         }
     }
 

@@ -149,23 +149,26 @@ namespace Verifone.Vim
             string receipt = string.Join("\n", parameters.TransactionType, card.Brand + " " + card.MaskedPan, "AMOUNT " + Money.Format(currency, amount),
                 "AID: " + card.Aid, "REF: " + acquirerTransactionId.Id, "APPROVED " + approvalCode) + "\n";
             bool signature = card.Check == "signature";
-            device.Print(listener, DocumentType.MERCHANT_RECEIPT, "MERCHANT COPY\n" + receipt + (signature ? "SIGNATURE ________________\n" : ""));
+            string merchantCopy = "MERCHANT COPY\n" + receipt + (signature ? "SIGNATURE ________________\n" : "");
+            device.Print(listener, DocumentType.MERCHANT_RECEIPT, merchantCopy);
             log.Write("result TransactionResult approved " + Money.Format(currency, amount) + " " + approvalCode);
             listener.OnSuccess(new TransactionResult
             {
                 TransactionType = parameters.TransactionType, TerminalId = TerminalId, ServiceId = sequence.ToString(), EcrId = parameters.EcrId,
                 AuthorizedAmount = amount, EcrTransactionId = parameters.EcrTransactionId, TerminalTransactionId = new TransactionId(sequence.ToString("D6"), now),
                 AcquirerTransactionId = acquirerTransactionId, ApprovalCode = approvalCode, PaymentInstrumentData = card.InstrumentData(),
-                Receipts = new List<Receipt>
-                {
-                    new Receipt
-                    {
-                        DocumentType = DocumentType.CUSTOMER_RECEIPT, SignatureRequired = signature,
-                        Content = new ReceiptContent { Format = ReceiptFormatType.PLAIN_TEXT, Text = new ContentText(receipt) }
-                    }
-                },
+                Receipts = new List<Receipt> { PlainReceipt(DocumentType.CUSTOMER_RECEIPT, receipt, signature), PlainReceipt(DocumentType.MERCHANT_RECEIPT, merchantCopy, signature) },
                 Tokens = parameters.TokenRequests.Select(request => card.Token(request.TokenType)).ToList()
             });
+        }
+
+        private static Receipt PlainReceipt(DocumentType documentType, string text, bool signature)
+        {
+            return new Receipt
+            {
+                DocumentType = documentType, SignatureRequired = signature,
+                Content = new ReceiptContent { Format = ReceiptFormatType.PLAIN_TEXT, Text = new ContentText(text) }
+            };
         }
 
         private void Fail(TransactionParameters parameters, ITransactionResultListener listener, FailureErrorType error, string reason)

@@ -19,6 +19,8 @@ namespace OBRANIA.Tests
                 Assert.Equal("A0000000031010", purchase.ResponseAID);
                 Assert.Contains("SEK 125.50", purchase.ResponseCustReceiptTxt);
                 Assert.Contains("476173******0010", purchase.ResponseCustReceiptTxt);
+                Assert.DoesNotContain("MERCHANT COPY", purchase.ResponseCustReceiptTxt);
+                Assert.StartsWith("MERCHANT COPY\nPURCHASE\n", purchase.ResponseStoreReceiptTxt);
 
                 PP_MessageStruct refund = caller.Pay(-25);
                 Assert.Equal(1, refund.ResponseStatus);
@@ -56,6 +58,7 @@ namespace OBRANIA.Tests
                 caller.WaitFor(m => m.Type == CBKMessageType.LogToDisplay && m.Text.Contains("BALANCE\nVISA 476173******0010\nSEK 874.50"));
                 PP_MessageStruct balance = caller.Response();
                 Assert.Equal(1, balance.ResponseStatus);
+                Assert.Equal(874.50, balance.ResponseAmount);
                 Assert.Equal("VISA", balance.ResponseCardType);
             }
         }

@@ -25,11 +25,16 @@ namespace OBRANIA.Tests
         }
 
         [Fact]
-        public void RegisterTerminalWithoutCallbackIsRefused()
+        public void RegisterTerminalWithoutCallbackOrUsableLogPathIsRefused()
         {
             IClassPPTerminal terminal = new VIMmain();
 
             Assert.Equal(-3, terminal.RegisterTerminal("", 0, 0, "TerminalId=Pos 7"));
+            using (var caller = new Caller())
+            {
+                Assert.Equal(-5, caller.Terminal.RegisterTerminal("", 0, 0, "LogPath=" + Path.Combine(Path.GetTempFileName(), "logs")));
+                caller.WaitFor(m => m.Type == CBKMessageType.LogAsError && m.Text.Contains("Unable to configure VIM Invalid log location"));
+            }
         }
     }
 }
