@@ -57,7 +57,7 @@ namespace OBRANIA.Example
                 {
                     output.WriteLine("{0} returned {1}", words[0], Execute(words[0], rest, rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)));
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException || e is ArgumentException)
                 {
                     output.WriteLine(Usage);
                 }

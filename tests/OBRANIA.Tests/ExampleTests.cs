@@ -63,6 +63,7 @@ namespace OBRANIA.Tests
                 "ResponseAmount: 100", "command 995",
                 "PURCHASES 1 SEK 100.00", "settle",
                 "Y RAPPORT", "pay 100",
+                "Commands:", "command 99999999999",
                 "Commands:", "close",
                 "close returned 1", "open LogPath=" + logPath + ";TerminalId=Pos 1;TerminalName=Till 1",
                 "401-201-337 TerminalOpen", "close"));
