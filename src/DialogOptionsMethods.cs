@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Verifone.Vim;
-using Verifone.Vim.Api.Common;
 
 namespace RentaTia
 {

@@ -1,6 +1,3 @@
-using System.Linq;
-
-
 namespace RentaTia
 {
     [System.Runtime.InteropServices.GuidAttribute("D1D55219-C1FB-49FE-AF17-49916A3E2739")]

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;  // DllImport
-using System.Drawing;            // Image class
 using System.IO;
 
-using System.Threading;
-using Verifone.Vim;
-using Verifone.Vim.Api;
 using Verifone.Vim.Api.Listeners;
-using Verifone.Vim.Api.Services;
 
 using OBRANIA;
 

@@ -1,8 +1,5 @@
-using OBRANIA;
-using Verifone.Vim;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Listeners;
-using Verifone.Vim.Api.Requests;
 using Verifone.Vim.Api.Results;
 
 namespace OBRANIA

@@ -1,4 +1,3 @@
-using OBRANIA;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Listeners;
 using Verifone.Vim.Api.Results;

@@ -1,8 +1,3 @@
-using System.Collections.Concurrent;
-using Verifone.Vim;
-using Verifone.Vim.Api;
-
-
 namespace OBRANIA
 {
     /// <summary>

@@ -1,15 +1,8 @@
-using System.Net.Sockets;
-using System.Xml.XPath;
-using Verifone.Vim.Api;
-using Verifone.Vim.Api.Builders;
 using Verifone.Vim.Api.Common;
-using Verifone.Vim.Api.DeviceRequests;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;
-using Verifone.Vim.Api.Helpers;
 using Verifone.Vim.Api.Listeners;
-using Verifone.Vim.Api.Repository.Objects;
 using Verifone.Vim.Api.Results;
 
 namespace OBRANIA

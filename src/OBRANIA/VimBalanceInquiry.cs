@@ -1,8 +1,5 @@
 using System;
-using Verifone.Vim.Api;
-using Verifone.Vim.Api.Builders;
 using Verifone.Vim.Api.Common;
-using Verifone.Vim.Api.DeviceRequests;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;

@@ -19,7 +19,6 @@ using Verifone.Vim.Api.Common.Content;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;
 
-using System.Threading;
 
 using RentaTia;
 
