@@ -46,7 +46,6 @@ namespace RentaTia
         private const string cSaveReciept = "1003"; 
        System.Timers.Timer timer = null;
         VimConnector VIM = null;
-        private double AmountToPay;
         private string m_LogPath = "";
         private ProtocolMode m_Protocol = ProtocolMode.UseComInterface;
         private string m_DeviceString = "";
@@ -319,7 +318,7 @@ namespace RentaTia
                     int parsedValue;
                     if (!int.TryParse(value, out parsedValue))
                     {
-                        parsedValue = (int)1;
+                        parsedValue = 1;
                     }
                     m_VerifySignature =( parsedValue == 1);
                 }
@@ -812,7 +811,7 @@ namespace RentaTia
                     break;
                 default:
 
-                    LogAsInfo(message); ;
+                    LogAsInfo(message);
                     break;
             }
         }

@@ -4,7 +4,6 @@ using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;
 using Verifone.Vim.Api.Listeners;
-using Verifone.Vim.Api.Repository.Enums;
 using Verifone.Vim.Api.Results;
 
 
@@ -26,7 +25,6 @@ namespace OBRANIA
 
         public void OnFailure(BalanceInquiryFailureResult result)
         {
-            FailureErrorType errorType = result.Error;
             string value = String.Format("BalanceInquiry Failure ({0}) {1}",
                result.Error, result.AdditionalReason);
             vimsession.BalanceInquiryResponse(null, value);

@@ -450,7 +450,6 @@ namespace OBRANIA
 			try {
 				//Check login
 				CheckNeedLogin();
-				decimal amount = (decimal)Amount;
 				
 				try {
 				//create parameters
@@ -586,10 +585,10 @@ namespace OBRANIA
 				RunStatus = RunStatusType.PrintRequest;
 				switch (command)
 				{
-					case 995:
-					case 999: adminCommand = ServiceIdentificationType.X_RAPPORT; break;
-					case 996: adminCommand = ServiceIdentificationType.Y_RAPPORT; break;
-					case 998: adminCommand = ServiceIdentificationType.Z_RAPPORT; break;
+					case (int)ExecuteCommand.GenerateXReport:
+					case (int)ExecuteCommand.GenerateExtendedSettleReport: adminCommand = ServiceIdentificationType.X_RAPPORT; break;
+					case (int)ExecuteCommand.GenerateZReport: adminCommand = ServiceIdentificationType.Y_RAPPORT; break;
+					case (int)ExecuteCommand.GetLastTransaction: adminCommand = ServiceIdentificationType.Z_RAPPORT; break;
 					default: adminCommand = ServiceIdentificationType.Z_RAPPORT; break;
 				}
 				SendExecuteAdmin(adminCommand);
@@ -698,7 +697,6 @@ namespace OBRANIA
 			MsgData.ResponseReference = "";
 			
 			
-			TransactionType transactionType = result.TransactionType;
 			String str = String.Format("{0} TerminalId {1} \t ServiceId {2} \tEcrId {3}",result.TransactionType, result.TerminalId,result.ServiceId, result.EcrId.ToString());
 
 			str += String.Format("\nAmount \t {0} Tip \t {1}",result.AuthorizedAmount.ToString("N2"), result.TipAmount.ToString("N2"));
@@ -707,8 +705,6 @@ namespace OBRANIA
 			MsgData.ResponseAID = result.AcquirerTransactionId.Id;
 			MsgData.ResponseReference = String.Format("{0} - {1}",result.TerminalId, result.AcquirerTransactionId.Id);
 			decimal amount = result.AuthorizedAmount;
-			decimal cashbackAmount = result.CashbackAmount;
-			decimal tip = result.TipAmount;
 			MsgData.ResponseAmount = (double)amount;
 			str += String.Format("\n approvalCode {0} ", result.ApprovalCode);
 			
@@ -727,10 +723,6 @@ namespace OBRANIA
 			IList<Token> tokens = result.Tokens;
 			str += String.Format("\n Token List {0} items",tokens.Count());
 			foreach (Token token in tokens ) {
-				TokenType tkt = token.Type;
-				String value = token.Value;
-				DateTime? expiryDay = token.Expiry;
-				String schemeId = token.SchemeId;				
 				str += String.Format("\n Token {0} Value:{1} Expiry:{2} SchemeId:{3}",token.Type,(token.Value == null ? "" : new string('*', token.Value.Length)),token.Expiry,token.SchemeId);
 			}
 			cbk.LogAsInfo(str);
@@ -799,13 +791,11 @@ namespace OBRANIA
 				MsgData.ResponseCustReceiptTxt = "";
 				MsgData.ResponseStoreReceiptTxt = "";
 				
-				TransactionType transactionType = result.TransactionType;
 				str = String.Format("{0} Fail {1} - {2}",result.TransactionType, result.Error, result.AdditionalReason);
 				MsgData.ResponseMessage = String.Format("{0} Fail {1} - {2}",result.TransactionType, result.Error, result.AdditionalReason);
 				MsgData.ResponseReference = "";
 				
 				if (result.EcrTransactionId!=null){
-					TransactionId EcrTransactionId = result.EcrTransactionId;
 					str += String.Format("\n EcrId {0}",result.EcrTransactionId.ToString());
 					MsgData.ResponseReference += String.Format("{0}",result.EcrTransactionId.Id);
 				}
@@ -815,14 +805,6 @@ namespace OBRANIA
 					MsgData.ResponseReference += String.Format(" - {0}",result.TerminalTransactionId.Id);
 				}
 				str = GetRecieptLines(ref MsgData, str, result.Receipts);
-
-				IList<Token> tokens = result.Tokens;
-				foreach (Token token in tokens ) {
-					TokenType tkt = token.Type;
-					String value = token.Value;
-					DateTime? expiryDay = token.Expiry;
-					String schemeId = token.SchemeId;				
-				}
 			}
 			cbk.SendResponseMessage(MsgData.ResponseMessage, MsgData);	
 			cbk.LogAsInfo(str);
@@ -862,7 +844,6 @@ namespace OBRANIA
 		private String GetDisplayInfo(DisplayOutput displayMessage)
 		{
 			if (displayMessage != null) {
-				DeviceType deviceType = displayMessage.DeviceType;
 				DisplayContent displayContent = displayMessage.Content;
 				DisplayFormatType? format = displayContent.Format;
 				if (format == DisplayFormatType.PLAIN_TEXT )
@@ -908,7 +889,6 @@ namespace OBRANIA
 		
 		private void AddPrintInfo (string message)
 		{
-			string str = String.Format("### ADD Printinfo Size: {0}",message.Length);
 			if (message.Length==0) return;
 			const string z_RAPPORT ="Z RAP";
 			const string x_RAPPORT ="X RAP";
@@ -918,7 +898,6 @@ namespace OBRANIA
 			{
 				
 				string line = columns[i].TrimEnd();
-				str += String.Format("\n   {0}=>{1} >{2}<", columns[i].Length.ToString("000"), line.Length.ToString("000"), line);
 				if (line.ToUpper().Contains(z_RAPPORT))
 				{
 					continue;
@@ -929,7 +908,6 @@ namespace OBRANIA
 				}
 				PrintLines.Add(line);
 			}
-			str += String.Format("\n### END ADD Printinfo Size: {0}",String.Join("\n",PrintLines).Length);
 			
 		}
 		
@@ -938,13 +916,12 @@ namespace OBRANIA
 		{
 			cbk.LogAsStatus(String.Format("START OnPrintRequest {0} ",requestData.DocumentType));
 
-			DocumentType documentType = requestData.DocumentType;
 			PrintContent printContent = requestData.Content;
 			PrintFormatType? format = printContent.Format;
 			if (format == PrintFormatType.PLAIN_TEXT)
 			{
-				ContentText PrintDocument = printContent.Text;
-				Printing(PrintDocument.PlainText.Replace("\r\n", "\n"));
+				ContentText text = printContent.Text;
+				Printing(text.PlainText.Replace("\r\n", "\n"));
 			}
 			
 			printReceiver.PrintSuccess();
@@ -953,14 +930,13 @@ namespace OBRANIA
 		public void OnPrintRequestSaveResult(PrintRequestData requestData, IPrintReceiver printReceiver)
 		{
 			cbk.LogAsStatus(String.Format("START OnPrintRequestSaveResult {0} ",requestData.DocumentType));
-			DocumentType documentType = requestData.DocumentType;
 			PrintContent printContent = requestData.Content;
 			PrintFormatType? format = printContent.Format;
 			if (format == PrintFormatType.PLAIN_TEXT)
 			{
-				ContentText PrintDocument = printContent.Text;
+				ContentText text = printContent.Text;
 				PrintLines.Clear();
-				AddPrintInfo(PrintDocument.PlainText.Replace("\r\n", "\n"));
+				AddPrintInfo(text.PlainText.Replace("\r\n", "\n"));
 
 				PrintResultRequest = String.Join("\n",PrintLines);
 				
@@ -1043,12 +1019,6 @@ namespace OBRANIA
 		{
 			cbk.LogAsStatus (String.Format("InputRequest {0} {1} \n {2}  \n {3}",requestData.InputType, requestData.TerminalId, requestData.ToString(), inputReceiver.ToString()));
 
-			DeviceType deviceType = requestData.DeviceType;
-			String defaultInputString = requestData.DefaultInputString;
-			int? timeoutInSeconds = requestData.TimeoutInSeconds;
-			int? minLength = requestData.MinLength;
-			int? maxLength= requestData.MaxLength;
-			DisplayOutput displayOutput = requestData.DisplayOutput;
 			ShowDisplayRequest(requestData.DisplayOutput);
 			switch (requestData.InputType)
 			{
@@ -1171,10 +1141,6 @@ namespace OBRANIA
 				{
 					return;
 				}
-				if (cbk.DialogOptionsMethods.DialogOptions == DialogOptionsType.ResponseTextEntry)
-				{
-					return;
-				}
 				if (ResponseOnCommand.StartsWith("1",StringComparison.CurrentCultureIgnoreCase))
 				{
 					ResponseRequestedOnCommand = 1;
@@ -1193,24 +1159,18 @@ namespace OBRANIA
 		private string printline;
 		private void pd_PrintPage(object sender, PrintPageEventArgs ev)
 		{
-			float linesPerPage = 0;
 			float yPos = 0;
 			int count = 0;
-			float leftMargin = ev.MarginBounds.Left;
-			float topMargin = ev.MarginBounds.Top;
-			leftMargin = 1;
-			topMargin = 8;
-			
-			string line = null;
+			float leftMargin = 1;
+			float topMargin = 8;
 
 			Font f = new Font("Arial", 10);
 			LogMessage = String.Format("PRINT Size {0} - {1} DPI ", f.Size, f.SizeInPoints );
 			LogMessage = String.Format("PRINT Size {0} - {1} DPI ", f.Size, f.SizeInPoints );
-			linesPerPage = ev.MarginBounds.Height / f.GetHeight(ev.Graphics);
 
 			//Calculate the starting position based on the number of lines per page and the font height
 
-				yPos = topMargin + (count * f.GetHeight(ev.Graphics));
+			yPos = topMargin + (count * f.GetHeight(ev.Graphics));
 			
 			//Draw the lines
 			
@@ -1224,22 +1184,20 @@ namespace OBRANIA
 		{
 			try
 			{
-				{
 
-					printline = cprintline;
-					PrintDocument pd = new PrintDocument();
-					
-					pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
-					
-					this.LogMessage = String.Format("PRINTER {0} ", pd.PrinterSettings.PrinterName);
-					pd.PrinterSettings.PrinterName = PrinterName;
+				printline = cprintline;
+				PrintDocument pd = new PrintDocument();
+				
+				pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
+				
+				this.LogMessage = String.Format("PRINTER {0} ", pd.PrinterSettings.PrinterName);
+				pd.PrinterSettings.PrinterName = PrinterName;
 
-					this.LogMessage = String.Format("RECIEPT PRINTER {0} ", pd.PrinterSettings.PrinterName);
+				this.LogMessage = String.Format("RECIEPT PRINTER {0} ", pd.PrinterSettings.PrinterName);
 
-					
-					pd.Print();
-					
-				}
+				
+				pd.Print();
+				
 			}
 			catch (Exception)
 			{
