@@ -19,7 +19,6 @@ using Verifone.Vim.Api.Common.Content;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;
 
-
 using RentaTia;
 
 
@@ -1184,7 +1183,6 @@ namespace OBRANIA
 		{
 			try
 			{
-
 				printline = cprintline;
 				PrintDocument pd = new PrintDocument();
 				
